@@ -76,19 +76,32 @@ namespace KGnNotasBD.Tests
         }
 
         [Fact]
-        public void AS_GetRecords_ShapesCommandTextAndParams()
+        public void AS_GetRecords_ReturnsRecordsAndEmptiesParams()
+        {
+            using (var notas = Connect())
+            {
+                object param = new object[] { 1, new object[] { "a", 2 } };
+                Assert.Equal(new object[] { "P", -1, 0, "SQL", new object[] { 1, new object[] { "a", 2 } }, null },
+                    notas.AS_GetRecords("P", -1, out count, 0, "SQL", ref param, ref ownerData));
+                Assert.Equal(-1, count);
+                Assert.Equal("", param);
+            }
+        }
+
+        [Fact]
+        public void NullDBNullAndSingleValues_AreShapedForTheService()
         {
             using (var notas = Connect())
             {
                 object param = 5;
-                Assert.Equal(new object[] { "P", -1, 0, "", new object[] { 5 }, null },
-                    notas.AS_GetRecords("P", -1, out count, 0, null, ref param, ref ownerData));
-                Assert.Equal(-1, count);
-                Assert.Equal("", param);
+                object[] sent = (object[])notas.AS_GetRecords("P", 1, out count, 0, null, ref param, ref ownerData);
+                Assert.Equal("", sent[3]);
+                Assert.Equal(new object[] { 5 }, sent[4]);
                 param = DBNull.Value;
                 Assert.Equal(new object[] { "" }, ((object[])notas.AS_GetRecords("P", 1, out count, 0, "SQL", ref param, ref ownerData))[4]);
-                param = new object[] { 1, new object[] { "a", 2 } };
-                Assert.Equal(new object[] { 1, new object[] { "a", 2 } }, ((object[])notas.AS_GetRecords("P", 1, out count, 0, "SQL", ref param, ref ownerData))[4]);
+                Assert.Equal(new object[] { "P", new object[] { "" } }, notas.AS_DataRequest("P", DBNull.Value));
+                Assert.Equal(1, notas.Generic(DBNull.Value, out dataOut));
+                Assert.Equal(new object[] { "" }, dataOut);
             }
         }
 
@@ -103,49 +116,100 @@ namespace KGnNotasBD.Tests
         }
 
         [Fact]
-        public void AS_DataRequestAndGeneric_SendDBNullAsOneEmptyString()
+        public void AS_DataRequest_ReachesTheServer()
+        {
+            using (var notas = Connect())
+                Assert.Equal(new object[] { "P", new object[] { "x" } }, notas.AS_DataRequest("P", new object[] { "x" }));
+        }
+
+        [Fact]
+        public void Generic_ReturnsResultAndDataOut()
+        {
+            using (var notas = Connect())
+                Assert.Equal(2, notas.Generic(new object[] { "a", 1 }, out dataOut));
+            Assert.Equal(new object[] { "a", 1 }, dataOut);
+        }
+
+        [Fact]
+        public void AS_GetProviderNames_NamesTheSessionsProviders()
         {
             using (var notas = Connect())
             {
-                Assert.Equal(new object[] { "P", new object[] { "x" } }, notas.AS_DataRequest("P", new object[] { "x" }));
-                Assert.Equal(new object[] { "P", new object[] { "" } }, notas.AS_DataRequest("P", DBNull.Value));
-                Assert.Equal(2, notas.Generic(new object[] { "a", 1 }, out dataOut));
-                Assert.Equal(new object[] { "a", 1 }, dataOut);
-                Assert.Equal(1, notas.Generic(DBNull.Value, out dataOut));
-                Assert.Equal(new object[] { "" }, dataOut);
+                notas.AS_DataRequest("P1", DBNull.Value);
+                Assert.Equal("P1", notas.AS_GetProviderNames());
             }
         }
 
         [Fact]
-        public void ProviderCalls_ReachTheServer()
+        public void AS_GetParams_ReachesTheServer()
+        {
+            using (var notas = Connect())
+                Assert.Equal(new object[] { "P1", null }, notas.AS_GetParams("P1", ref ownerData));
+        }
+
+        [Fact]
+        public void AS_RowRequest_ReachesTheServer()
+        {
+            using (var notas = Connect())
+                Assert.Equal(new object[] { "P2", "row", 3, null }, notas.AS_RowRequest("P2", "row", 3, ref ownerData));
+        }
+
+        [Fact]
+        public void AS_Execute_HandsBackParams()
         {
             using (var notas = Connect())
             {
-                Assert.Equal(new object[] { "P1", null }, notas.AS_GetParams("P1", ref ownerData));
-                Assert.Equal(new object[] { "P2", "row", 3, null }, notas.AS_RowRequest("P2", "row", 3, ref ownerData));
                 object param = new object[] { 7 };
                 notas.AS_Execute("P1", "DELETE", ref param, ref ownerData);
                 Assert.Equal(new object[] { "P1", "DELETE", new object[] { 7 }, null }, param);
-                Assert.Equal("P1,P2", notas.AS_GetProviderNames());
             }
         }
 
         [Fact]
-        public void UtilityCalls_ReachTheServer()
+        public void BuscarFechaServidor_ReturnsTheServersDate()
         {
             using (var notas = Connect())
-            {
                 Assert.InRange(notas.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+        }
+
+        [Fact]
+        public void ActualizarSalidas_ReachesTheServer()
+        {
+            using (var notas = Connect())
                 notas.ActualizarSalidas("PROG01");
+            Assert.Contains("ActualizarSalidas {PROG01}", server.Output.ToString());
+        }
+
+        [Fact]
+        public void BuscarPathProgramaArreglo_ReturnsDataOut()
+        {
+            using (var notas = Connect())
                 notas.BuscarPathProgramaArreglo(new object[] { "PROG01" }, "p", "T", "U", out dataOut);
-                Assert.Equal(new object[] { new object[] { "PROG01" }, "p", "T", "U" }, dataOut);
+            Assert.Equal(new object[] { new object[] { "PROG01" }, "p", "T", "U" }, dataOut);
+        }
+
+        [Fact]
+        public void GenerarRMT_ReturnsTheServersResult()
+        {
+            using (var notas = Connect())
                 Assert.Equal(2, notas.GenerarRMT(new object[] { "a", "b" }));
+        }
+
+        [Fact]
+        public void AsignaEmpresa_ReachesTheServer()
+        {
+            using (var notas = Connect())
                 notas.AsignaEmpresa(new object[] { "EMP01" });
+            Assert.Contains("AsignaEmpresa {EMP01}", server.Output.ToString());
+        }
+
+        [Fact]
+        public void EjecutarSQL_ReturnsResultAndDataOut()
+        {
+            using (var notas = Connect())
                 Assert.Equal(1, notas.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
-                Assert.Equal(new object[] { "UPDATE" }, dataOut);
-                Assert.Contains("ActualizarSalidas {PROG01}", server.Output.ToString());
-                Assert.Contains("AsignaEmpresa {EMP01}", server.Output.ToString());
-            }
+            Assert.Equal(new object[] { "UPDATE" }, dataOut);
+            Assert.Equal("", error);
         }
 
         [Fact]
