@@ -82,8 +82,10 @@ namespace KGnNotasBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the current channel without closing the previous one. Every later call goes
+            // Replaces the current channel and aborts the previous one. Every later call goes
             // through this channel until it is replaced again.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<IKGnNotasWCF>(valueA, valueB).Channel;
 
         }
@@ -96,9 +98,9 @@ namespace KGnNotasBD
         }
 
         /// <summary>
-        /// Passes the delta to the service. On a communication failure or timeout it reconnects and
-        /// sends it again, so the server may get the same delta twice if the first attempt reached
-        /// it.
+        /// Passes the delta to the service. On a communication failure it reconnects and sends it
+        /// again, so the server may get the same delta twice if the first attempt reached it. On a
+        /// timeout it reconnects and does not send it again.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -140,19 +142,11 @@ namespace KGnNotasBD
                 }
             }
 
-            catch (TimeoutException) 
+            catch (TimeoutException x) 
             {
+                // The server may still apply the delta, so it is not sent again.
                 InicializaServer();
-                object ret_val = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret_val == null)
-                {
-                    return DBNull.Value;
-                }
-
-                else
-                {
-                    return ret_val;
-                }
+                throw new COMException(x.GetType().FullName + Message);
             }
             catch (Exception e)
             { throw new COMException(e.GetType().FullName + e.Message); }
@@ -253,8 +247,8 @@ namespace KGnNotasBD
 
             catch (TimeoutException x)
             {
-                // A timeout is not retried here, unlike in AS_ApplyUpdates and AS_GetRecords; the
-                // caller is asked to log in again.
+                // A timeout is not retried here, unlike in AS_GetRecords; the caller is asked to log
+                // in again.
                 throw new COMException(x.GetType().FullName + Message);
             }
 
@@ -664,14 +658,11 @@ namespace KGnNotasBD
                 return iResult;
             }
 
-            catch (TimeoutException)
+            catch (TimeoutException x)
             {
+                // The server may still run the SQL, so it is not sent again.
                 InicializaServer();
-                object[] DataIn = (object[])pDataIN;
-                object[] DataOut;
-                int iResult = com.EjecutarSQL(DataIn, out DataOut, out pStError);
-                pDataOUT = DataOut;
-                return iResult;
+                throw new COMException(x.GetType().FullName + Message);
             }
 
             catch (Exception e)
@@ -682,8 +673,7 @@ namespace KGnNotasBD
 
         #region IDisposable Support
         /// <summary>
-        /// Only the current channel is released; channels replaced earlier by Set_Appserver are not
-        /// closed here.
+        /// Only the current channel is released; Set_Appserver has aborted the ones it replaced.
         /// </summary>
         public void Dispose()
         {

@@ -9,6 +9,7 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.Runtime.Serialization;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 
 namespace KactusDiscovery
@@ -19,11 +20,12 @@ namespace KactusDiscovery
 
         public ServiceWrapper(string valueA, string valueB)
         {
-            // The contract requires a session, which NetTcpBinding gives.
-            var binding = new NetTcpBinding(SecurityMode.None);
+            // The contract requires a session, which TCP gives. The encoding is text, as Mono's
+            // binary one mixes up the dictionaries of sessions that answer at the same time.
+            var binding = new CustomBinding(new TextMessageEncodingBindingElement(), new TcpTransportBindingElement());
             var factory = new ChannelFactory<T>(binding, new EndpointAddress(valueA.TrimEnd('/') + "/" + valueB));
             KnownTypesBehavior.Apply(factory.Endpoint.Contract);
-            Channel = (T)new ChannelProxy(factory.CreateChannel(), binding.SendTimeout).GetTransparentProxy();
+            Channel = (T)new ChannelProxy(factory.CreateChannel()).GetTransparentProxy();
         }
 
         /// <summary>
@@ -35,13 +37,11 @@ namespace KactusDiscovery
         private class ChannelProxy : RealProxy, IRemotingTypeInfo
         {
             private readonly object channel;
-            private readonly TimeSpan timeout;
             private bool faulted;
 
-            public ChannelProxy(object channel, TimeSpan timeout) : base(typeof(T))
+            public ChannelProxy(object channel) : base(typeof(T))
             {
                 this.channel = channel;
-                this.timeout = timeout;
             }
 
             public string TypeName { get; set; }
@@ -71,7 +71,7 @@ namespace KactusDiscovery
                 catch (TargetInvocationException e)
                 {
                     Exception error = e.InnerException;
-                    if (error is IOException || error is TimeoutException && DateTime.Now - start < timeout)
+                    if (error is IOException || error is TimeoutException && DateTime.Now - start < ((IContextChannel)channel).OperationTimeout)
                     {
                         faulted = true;
                         error = new CommunicationException(error.Message, error);

@@ -2,8 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
 using KGnNotasBD;
 using StandInServer;
 using Xunit;
@@ -62,6 +65,23 @@ namespace KGnNotasBD.Tests
             return notas;
         }
 
+        /// <summary>
+        /// Holds the server's console for 2 s, so the server stalls on the call past the client's
+        /// 1 s timeout and then runs it. Mono's server can then hang the next connection while it
+        /// answers the aborted channel, so it starts afresh.
+        /// </summary>
+        private void AssertTimesOutWithoutResending(KGnNotas notas, Action call)
+        {
+            var channel = (IContextChannel)typeof(KGnNotas).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(notas);
+            channel.OperationTimeout = TimeSpan.FromSeconds(1);
+            var held = new ManualResetEventSlim();
+            Task stall = Task.Run(() => { lock (Console.Out) { held.Set(); Thread.Sleep(2000); } });
+            held.Wait();
+            Assert.Contains("El tiempo de inactividad ha sido superado", Assert.Throws<COMException>(call).Message);
+            stall.Wait();
+            server.Restart();
+        }
+
         [Fact]
         public void ProgramLogin_LogsInAndRefusesAnEmptyPassword()
         {
@@ -112,6 +132,7 @@ namespace KGnNotasBD.Tests
             {
                 Assert.Equal(DBNull.Value, notas.AS_ApplyUpdates("P", new object[] { 1 }, 0, out count, ref ownerData));
                 Assert.Equal(0, count);
+                AssertTimesOutWithoutResending(notas, () => notas.AS_ApplyUpdates("P", new object[] { 2 }, 0, out count, ref ownerData));
             }
         }
 
@@ -207,9 +228,12 @@ namespace KGnNotasBD.Tests
         public void EjecutarSQL_ReturnsResultAndDataOut()
         {
             using (var notas = Connect())
+            {
                 Assert.Equal(1, notas.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
-            Assert.Equal(new object[] { "UPDATE" }, dataOut);
-            Assert.Equal("", error);
+                Assert.Equal(new object[] { "UPDATE" }, dataOut);
+                Assert.Equal("", error);
+                AssertTimesOutWithoutResending(notas, () => notas.EjecutarSQL(new object[] { "UPDATE" }, out dataOut, out error));
+            }
         }
 
         [Fact]

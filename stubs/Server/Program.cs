@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Threading;
 using KactusDiscovery;
 using KGnNotasBD.ServiceReference;
@@ -19,7 +20,7 @@ namespace StandInServer
         public static ServiceHost Start(string address)
         {
             var host = new ServiceHost(typeof(AppServer));
-            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKGnNotasWCF), new NetTcpBinding(SecurityMode.None), address).Contract);
+            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKGnNotasWCF), new CustomBinding(new TextMessageEncodingBindingElement(), new TcpTransportBindingElement()), address).Contract);
             host.Open();
             return host;
         }
