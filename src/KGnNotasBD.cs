@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KactusDiscovery;
 using KGnNotasBD.ServiceReference;
-using System.Diagnostics.Eventing.Reader;
 
 namespace KGnNotasBD
 {
