@@ -396,20 +396,20 @@ namespace KGnNotasBD
                 throw new COMException(e.Message);
             }
 
-            catch (CommunicationException CexceptionCo)
+            catch (CommunicationException e)
             {
                 // Communication and timeout failures are reported through the return value and
                 // p_txtError instead of throwing. This lets InicializaServer go on after a failed
                 // login without an exception.
                 p_data_out = 0;
-                p_txtError = CexceptionCo.Message;
+                p_txtError = e.Message;
                 return 0;
             }
 
-            catch (TimeoutException Texception)
+            catch (TimeoutException x)
             {
                 p_data_out = 0;
-                p_txtError = Texception.Message;
+                p_txtError = x.Message;
                 return 0;
             }
 
