@@ -166,7 +166,7 @@ namespace KGnNotasBD
 
             // An array is passed through as it is; any other value is wrapped. Example: Params = 5
             // becomes new object[] { 5 }.
-            if (Params is object[] && (!(Params is DBNull)))
+            if (Params is object[])
             {
                 DataIn = (object[])Params;
             }
