@@ -572,8 +572,7 @@ namespace KGnNotasBD
             try
             {
                 object[] DataIn = (object[])pDataIN;
-                int iResult = com.GenerarRMT(DataIn);
-                return iResult;
+                return com.GenerarRMT(DataIn);
             }
 
             catch (FaultException e)
